@@ -159,7 +159,7 @@ namespace EmberBot.Modules
         public async Task LookupAsync(string name)
         {
             // Runs the precondition manually because the command itself carries no RequireRole.
-            bool hasRole = new RequireRoleAttribute().CheckPermissions(Context, null, _provider).Result.IsSuccess;
+            bool hasRole = new RequireRoleAttribute().CheckPermissionsAsync(Context, null, _provider).Result.IsSuccess;
 
             List<Entity> entities = Entity.FindObjects(name);
 

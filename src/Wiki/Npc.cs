@@ -1,0 +1,6 @@
+namespace EmberBot.Wiki
+{
+    public class Npc : Entity
+    {
+    }
+}

@@ -81,9 +81,10 @@ namespace EmberBot.Modules
             {
                 var msg = await NextMessageAsync();
 
-                if (msg.Content == "deselect")
+                if (msg == null || msg.Content == "deselect")
                 {
                     exitMsg = true;
+                    continue;
                 }
 
                 // Change takes the whole message text, such as name:"x" desc:"y", and reports

@@ -64,7 +64,7 @@ namespace EmberBot.Modules
             for(int i = 0; i < _roles.roles.Count; i++)
             {
                 // One line per permitted role, in the order the IDs are stored.
-                msg.Description += "\n" + Context.Guild.Roles.ToList().Find(a => a.Id == _roles.roles[i]).Name;
+                msg.Description += "\n" + Context.Guild.Roles.ToList().Find(a => a.Id == _roles.roles[i])?.Name;
             }
 
             await ReplyAsync("", false, msg.Build());

@@ -1,4 +1,5 @@
 // A small replacement for Discord.Addons.Interactive, which NuGet doesn't serve here: only the members EntityModule calls.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Channels;
@@ -10,6 +11,7 @@ namespace Discord.Addons.Interactive
 {
     public class InteractiveBase : ModuleBase<SocketCommandContext>
     {
+        public static TimeSpan timeout = TimeSpan.FromSeconds(15);
         Channel<SocketMessage> _messages = Channel.CreateUnbounded<SocketMessage>();
 
         Task Collect(SocketMessage message)
@@ -33,7 +35,8 @@ namespace Discord.Addons.Interactive
 
         public async Task<SocketMessage> NextMessageAsync()
         {
-            return await _messages.Reader.ReadAsync();
+            var read = _messages.Reader.ReadAsync().AsTask();
+            return await Task.WhenAny(read, Task.Delay(timeout)) == read ? read.Result : null;
         }
 
         public async Task<IUserMessage> PagedReplyAsync(PaginatedMessage pager, bool fromSourceUser)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Discord;
+using Discord.Addons.Interactive;
 using EmberBot;
 using EmberBot.Services;
 using EmberBot.Wiki;
@@ -13,7 +14,7 @@ public class BotTests
 
     static BotTests()
     {
-        File.Delete("database.json");
+        File.WriteAllText("database.json", "{\"roles\":[999],\"entities\":[]}");
         DiscordServer.Start("http://127.0.0.1:5079");
         Environment.SetEnvironmentVariable("DISCORD_API", "http://127.0.0.1:5079");
         Environment.SetEnvironmentVariable("DISCORD_TOKEN", "MTAwMDAwMDAwMDAwMDAwMDAx.Gdummy.dummydummydummydummydummydummydummy0");
@@ -55,9 +56,12 @@ public class BotTests
         var entity = new Npc { name = "Sela" };
         Assert.Contains("Now provide", Say($"owner: !Select {entity.id}"));
         Assert.Contains("\"description\":\"Old\"", Say("owner: name:\"Selma\" desc:\"Old\""));
-        Assert.Contains("No valid changes found.", Say("owner: deselect"));
-        Assert.Equal("Selma", entity.name);
+        DiscordServer.Post("owner: deselect");
+        InteractiveBase.timeout = TimeSpan.Zero;
+        Say($"owner: !Select {entity.id}");
+        Thread.Sleep(1000);
         Assert.Contains("The given ID is not valid.", Say("owner: !Select x"));
+        Assert.Equal("Selma", entity.name);
     }
 
     [Fact]
@@ -136,7 +140,7 @@ public class BotTests
         Say("owner: !RemoveRole Scribe");
         var roles = new RoleService();
         new SaveLoadService(roles).Load();
-        Assert.Equal(new ulong[] { 300 }, roles.roles);
+        Assert.Equal(new ulong[] { 999, 300 }, roles.roles);
         Assert.IsType<Quest>(Entity.FindObject(entity.id));
     }
 }
